@@ -29,6 +29,11 @@ namespace LicenseUtils.Client
         public static void Init()
         {
             Tracing.FastViewer.LogMessage("FastViewer AddIn::CdsInfo:Init:Initializing CDS cache");
+            // Facades of an earlier LibManager are dropped, so a failed fetch leaves its field null.
+            AdminFacade = null;
+            ServerFacade = null;
+            PhoneClientFacade = null;
+            FilesFacade = null;
             try
             {
                 AdminFacade = LibManager.GetAdminFacade();

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using FastViewerPlugin.Helper.Tracing;
+using static LicenseUtils.Client.Tracing;
 using LicenseUtils.Client;
 
 namespace FastViewerPlugin
