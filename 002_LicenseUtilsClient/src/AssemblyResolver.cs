@@ -56,7 +56,9 @@ namespace LicenseUtils.Client
             Tracing.FastViewer.EnterMethod(Gurock.SmartInspect.Level.Message, "InitAssemblyResolution");
             AppDomain.CurrentDomain.AssemblyResolve += ResolveException;
             AppDomain.CurrentDomain.ResourceResolve += ResolveException;
-            AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += ResolveException;
+            // The reflection-only context takes only assemblies loaded into it, so the handler's
+            // result is loaded again from its file in that context.
+            AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += (sender, e) => ResolveException(sender, e) is Assembly assembly ? Assembly.ReflectionOnlyLoadFrom(assembly.Location) : null;
             AppDomain.CurrentDomain.TypeResolve += ResolveException;
             AppDomain.CurrentDomain.UnhandledException += Tracing.FastViewer.UnhandledExceptionHandler;                    
             Tracing.FastViewer.LogCollection("Loaded Assemblies", AppDomain.CurrentDomain.GetAssemblies());

@@ -58,12 +58,14 @@ namespace LicenseUtils.Client
             string File = "0";
             string level = "6";
 
+            RegistryKey softwareKey = null;
+
             // Any registry, folder or configuration failure lands in the catch, which falls back
             // to the local TCP viewer.
             try
             {
                 // Reading configuration from registry
-                RegistryKey softwareKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\valdaNo\FastViewer AddIn for SwyxIt!\Tracing");
+                softwareKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\valdaNo\FastViewer AddIn for SwyxIt!\Tracing");
                 // CreateSubKey under HKLM needs write access and creates the key if it is absent.
                 if (softwareKey != null)
                 {
@@ -163,9 +165,15 @@ namespace LicenseUtils.Client
             {
                 //set logging to default settings
                 InspectorMetaservices.Connections = "tcp(host=\"127.0.0.1\", reconnect=true, reconnect.interval=10)";
+                InspectorMetaservices.Enabled = true;
                 // Reports through the SiAuto main instance, not through the session configured
                 // here.
                 Gurock.SmartInspect.SiAuto.Main.LogException("FastViewerResolver::Tracing:Constructor", e);
+            }
+            finally
+            {
+                // Release the registry key handle on every path
+                softwareKey?.Close();
             }
         }
         #endregion
