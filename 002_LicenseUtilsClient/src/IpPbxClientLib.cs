@@ -21,7 +21,7 @@ namespace LicenseUtils.Client
     public static class Tracing
     {
         #region M e m b e r   V a r i a b l e s
-        private static readonly Gurock.SmartInspect.SmartInspect InspectorMetaservices;
+        private static readonly Gurock.SmartInspect.SmartInspect SmartInspect;
         public static Gurock.SmartInspect.Session FastViewer;
         private static string TracingFastViewer = String.Empty;
         private static string TracingPipe = String.Empty;
@@ -37,19 +37,19 @@ namespace LicenseUtils.Client
         static Tracing()
         {
             // Instantiate library object
-            InspectorMetaservices = new Gurock.SmartInspect.SmartInspect("FastViewer.CollaborationTool");
+            SmartInspect = new Gurock.SmartInspect.SmartInspect("FastViewer.CollaborationTool");
 
             // Register the current application process name
-            InspectorMetaservices.AppName = "FastViewer.CollaborationTool";
+            SmartInspect.AppName = "FastViewer.CollaborationTool";
 
             // Default trace level
-            InspectorMetaservices.DefaultLevel = Level.Debug;
+            SmartInspect.DefaultLevel = Level.Debug;
 
             // High resolution clock
-            InspectorMetaservices.Resolution = ClockResolution.High;
+            SmartInspect.Resolution = ClockResolution.High;
 
             // Create sessions
-            FastViewer = InspectorMetaservices.AddSession("FastViewer");
+            FastViewer = SmartInspect.AddSession("FastViewer");
 
             // Fallbacks used only when the key is null. The level here is "6", while a missing
             // LogLevel value inside the key gives "4".
@@ -100,25 +100,25 @@ namespace LicenseUtils.Client
                     switch (TracingLevel)
                     {
                         case "0":
-                            InspectorMetaservices.Level = Level.Control;
+                            SmartInspect.Level = Level.Control;
                             break;
                         case "1":
-                            InspectorMetaservices.Level = Level.Fatal;
+                            SmartInspect.Level = Level.Fatal;
                             break;
                         case "2":
-                            InspectorMetaservices.Level = Level.Error;
+                            SmartInspect.Level = Level.Error;
                             break;
                         case "3":
-                            InspectorMetaservices.Level = Level.Warning;
+                            SmartInspect.Level = Level.Warning;
                             break;
                         case "4":
-                            InspectorMetaservices.Level = Level.Message;
+                            SmartInspect.Level = Level.Message;
                             break;
                         case "5":
-                            InspectorMetaservices.Level = Level.Verbose;
+                            SmartInspect.Level = Level.Verbose;
                             break;
                         case "6":
-                            InspectorMetaservices.Level = Level.Debug;
+                            SmartInspect.Level = Level.Debug;
                             break;
                     }
 
@@ -138,34 +138,34 @@ namespace LicenseUtils.Client
                         {
                             // Sends to a viewer on the local machine and retries every 10 units of
                             // reconnect.interval while it is not running.
-                            InspectorMetaservices.Connections = "tcp(host=\"127.0.0.1\", reconnect=true, reconnect.interval=10)";
+                            SmartInspect.Connections = "tcp(host=\"127.0.0.1\", reconnect=true, reconnect.interval=10)";
                         }
                         else if (TracingPipe == "0" && TracingFile == "1")
                         {
                             // Rolling file with at most 2 parts of maxsize 20480 each. append=true
                             // keeps earlier traces across restarts.
-                            InspectorMetaservices.Connections = "file(filename=" + Path.Combine(traceDir, "SwyxFastViewer.sil") + ", maxparts=2, maxsize=20480, append=true)";
+                            SmartInspect.Connections = "file(filename=" + Path.Combine(traceDir, "SwyxFastViewer.sil") + ", maxparts=2, maxsize=20480, append=true)";
                         }
                         else if (TracingPipe == "1" && TracingFile == "1")
                         {
-                            InspectorMetaservices.Connections = "file(filename=" + Path.Combine(traceDir, "SwyxFastViewer.sil") + ", maxparts=2, maxsize=20480, append=true), tcp(host=\"127.0.0.1\", reconnect=true, reconnect.interval=10)";
+                            SmartInspect.Connections = "file(filename=" + Path.Combine(traceDir, "SwyxFastViewer.sil") + ", maxparts=2, maxsize=20480, append=true), tcp(host=\"127.0.0.1\", reconnect=true, reconnect.interval=10)";
                         }
 
                         //Start logging
-                        InspectorMetaservices.Enabled = true;
+                        SmartInspect.Enabled = true;
                     }
                     else
                     {
                         //Stop logging
-                        InspectorMetaservices.Enabled = false;
+                        SmartInspect.Enabled = false;
                     }
                 }
             }
             catch (Exception e)
             {
                 //set logging to default settings
-                InspectorMetaservices.Connections = "tcp(host=\"127.0.0.1\", reconnect=true, reconnect.interval=10)";
-                InspectorMetaservices.Enabled = true;
+                SmartInspect.Connections = "tcp(host=\"127.0.0.1\", reconnect=true, reconnect.interval=10)";
+                SmartInspect.Enabled = true;
                 // Reports through the SiAuto main instance, not through the session configured
                 // here.
                 Gurock.SmartInspect.SiAuto.Main.LogException("FastViewerResolver::Tracing:Constructor", e);
@@ -195,7 +195,7 @@ namespace LicenseUtils.Client
                 }
 
                 // Shutdown all connections and session objects
-                InspectorMetaservices.Dispose();
+                SmartInspect.Dispose();
             }
             catch
             {
