@@ -45,7 +45,7 @@ namespace LicenseUtils.Client
             [In, MarshalAs(UnmanagedType.U4)] int lcid);
         #endregion
 
-        #region Register TimerLib-Assembly
+        #region Assembly resolution
 
         /// <summary>
         /// Handlers are attached before the copy and generation steps, so later loads of the client
